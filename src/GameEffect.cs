@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class GameEffect : MonoBehaviour {
+    public abstract void Init();
+    public abstract void ApplyChanges();
+}

@@ -1,0 +1,42 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+
+public class LanguageListController : UtilityScreenController
+{
+    public void InitButtons()
+    {
+        GameObject newButton = null;
+        GameObject personButtonPrefab = Resources.Load<GameObject>("Prefabs/" + GameConfigManager.resourceFolder + "answerButton");
+        RectTransform contentRectTransform = GetComponent<Transform>().FindChild("content") as RectTransform;
+
+        if (LocalizationManager.GotLocalization ("ru")) 
+		{
+			newButton = Instantiate(personButtonPrefab);
+			newButton.GetComponent<RectTransform>().SetParent(contentRectTransform, false);
+			newButton.GetComponentInChildren<Text>().text = "Русский";
+			newButton.GetComponent<Button>().onClick.AddListener(() => { ChangeLocale(SystemLanguage.Russian); });
+		}
+
+		if (LocalizationManager.GotLocalization ("en")) 
+		{
+			newButton = Instantiate(personButtonPrefab);
+			newButton.GetComponent<RectTransform>().SetParent(contentRectTransform, false);
+			newButton.GetComponentInChildren<Text>().text = "English";
+			newButton.GetComponent<Button>().onClick.AddListener(() => { ChangeLocale(SystemLanguage.English); });
+		}
+
+		if (LocalizationManager.GotLocalization ("de")) 
+		{
+			newButton = Instantiate(personButtonPrefab);
+			newButton.GetComponent<RectTransform>().SetParent(contentRectTransform, false);
+			newButton.GetComponentInChildren<Text>().text = "Deutsche";
+			newButton.GetComponent<Button>().onClick.AddListener(() => { ChangeLocale(SystemLanguage.German); });
+		}
+    }
+
+    void ChangeLocale(SystemLanguage targetLocale)
+    {
+        EventManager.SendChangeLanguageEvent(targetLocale);
+    }
+}
