@@ -162,7 +162,7 @@ public class AliceMenuAnimator : MenuAnimator {
 
         if (hide) {
             float time = .3f;
-            yield return StartCoroutine(GameUtils.Scale(transforms, Vector3.one, Vector3.zero, time, EasingFunctions.BackInCubic));
+            yield return StartCoroutine(GameUtils.Scale((Transform[])transforms, Vector3.one, Vector3.zero, time, EasingFunctions.BackInCubic));
 
             buttonContainer.gameObject.SetActive(false);
         } else {

@@ -125,6 +125,11 @@ public class DalvovanTempController : MonoBehaviour {
     if (flow) {
 			return;
 		}
+    string lastDescription = GlobalStat.initialized ? chatController.GetLastEventDescription() + ":" : string.Empty;
+    if (GlobalStat.scheduledNotificationAnswer != string.Empty && chatController.GetScrollRect().addingElement == null && lastDescription.StartsWith(AnswerChooser.prefix + "0;") && lastDescription.Contains(":" + GlobalStat.scheduledNotificationAnswer + ":")) {
+      EventManager.SendChooserEvent(GlobalStat.scheduledNotificationAnswer);
+      GlobalStat.scheduledNotificationAnswer = string.Empty;
+    }
 
     if(scheduledEvent != null) {
 			if (GlobalStat.fastMode || Time.time >= scheduledEvent.startTime) {

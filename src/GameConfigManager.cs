@@ -257,7 +257,7 @@ public class GameConfigManager
                     GetSequence(ref sequence, childDelay, childEvent);
                     break;
                 case DalvovanEventDescriptor.Type.Condition:
-                    GetSequence(ref sequence, childDelay, childEvent, CheckCondition(childEvent));
+                    GetSequence(ref sequence, childDelay, childEvent, !CheckCondition(childEvent));
                     break;
                 case DalvovanEventDescriptor.Type.Action:
                     ScheduleAction(childEvent, childDelay);

@@ -243,7 +243,7 @@ public class GameController : MonoBehaviour {
 				}
 				GlobalStat.characterBusy = false;
 				AddChatRoutine(chatController.ChatMessageRoutine(gameEvent.text, ChatController.MessageType.Default), gameEvent.id);
-				GlobalStat.RegisterEvent(gameEvent.text);
+				GlobalStat.RegisterEvent(gameEvent.text, ChatController.MessageType.Default);
 				if (gameEvent.isCheckpoint) {
 					SaveCheckpoint(gameEvent);
 				}				
@@ -447,7 +447,7 @@ public class GameController : MonoBehaviour {
 					}
 					GlobalStat.characterBusy = false;					
 					chatController.AddChatMessage(gameEvent.tempText, ChatController.MessageType.Default);
-					GlobalStat.RegisterEvent(gameEvent.text);
+					GlobalStat.RegisterEvent(gameEvent.text, ChatController.MessageType.Default);
 					if (gameEvent.isCheckpoint) {
 						SaveCheckpoint(gameEvent);
 					}					

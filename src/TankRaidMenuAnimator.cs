@@ -81,7 +81,7 @@ public class TankRaidMenuAnimator : MenuAnimator {
 		if (hide) {
 
 			float time = 0.3f;
-			yield return StartCoroutine(GameUtils.Scale(transforms, Vector3.one, Vector3.zero, time, EasingFunctions.BackInCubic));
+			yield return StartCoroutine(GameUtils.Scale((Transform[])transforms, Vector3.one, Vector3.zero, time, EasingFunctions.BackInCubic));
 			buttonContainer.gameObject.SetActive(false);
 			
 		} else {
