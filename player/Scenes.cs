@@ -12,8 +12,8 @@ public static class Scenes
     public static void Register()
     {
         Engine.RegisterScene(First, () => new GameObject("Initializer").AddComponent<Initializer>());
-        Engine.RegisterScene(GameConfigManager.mainSceneName, () => Main(false));
-        Engine.RegisterScene("tankRaid", () => Main(true));
+        Engine.RegisterScene(GameConfigManager.mainSceneName, () => MainScene(false));
+        Engine.RegisterScene("tankRaid", () => MainScene(true));
         Engine.RegisterScene("helloStranger", Obsolete);
     }
 
@@ -32,7 +32,7 @@ public static class Scenes
         return go.AddComponent<Button>();
     }
 
-    static void Main(bool tank)
+    static void MainScene(bool tank)
     {
         Transform canvas = Add("Canvas", null).AddComponent<Canvas>().transform;
 
