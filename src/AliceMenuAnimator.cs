@@ -152,9 +152,11 @@ public class AliceMenuAnimator : MenuAnimator {
     public override IEnumerator ToggleButtonsRoutine(Transform buttonContainer, bool hide) {
         RectTransform[] transforms = new RectTransform[buttonContainer.childCount];
         Vector2[] startPositions = new Vector2[buttonContainer.childCount];
+        bool[] shown = new bool[buttonContainer.childCount];
         for (int i=0; i<buttonContainer.childCount; i++) {
             transforms[i] = (RectTransform) buttonContainer.GetChild(i);
             startPositions[i] = transforms[i].anchoredPosition;
+            shown[i] = transforms[i].gameObject.activeSelf;
             if (!hide) {
                 transforms[i].gameObject.SetActive(false);
             }
@@ -169,7 +171,7 @@ public class AliceMenuAnimator : MenuAnimator {
             float time = .15f;
             buttonContainer.gameObject.SetActive(true);
             for (int i=0; i<transforms.Length; i++) {
-                transforms[i].gameObject.SetActive(true);
+                transforms[i].gameObject.SetActive(shown[i]);
                 StartCoroutine(GameUtils.Scale(new Transform[] {transforms[i]}, Vector3.zero, Vector3.one, time, EasingFunctions.BackOutCubic));    
                 yield return new WaitForSeconds(.02f);   
             }

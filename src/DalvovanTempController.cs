@@ -523,6 +523,8 @@ public class DalvovanTempController : MonoBehaviour {
     GlobalStat.language = language;
     GlobalStat.SaveSettings();
     SaveAndSchedule();
+    GlobalStat.ClearTempText();
+    GlobalStat.SaveProgress();
     SceneManager.LoadScene(SceneManager.GetActiveScene().name);
   }
 
