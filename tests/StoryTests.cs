@@ -48,6 +48,7 @@ public class StoryTests
     {
         Start();
         GlobalStat.fastMode = true;
+        Run(Step);
         Assert.True(RunUntil(() => HasButton(Text("0x5")), 4f));
     }
 
