@@ -59,7 +59,7 @@ public static class Scenes
         Add("watch", canvas).AddComponent<WatchScreenController>();
 
         Add("audio", null).AddComponent<AudioController>();
-        Add("splash", canvas).AddComponent<SplashRoutine>();
+        Add("title", Add("splash", canvas).AddComponent<SplashRoutine>().transform).AddComponent<Text>().text = GameConfigManager.notificationTitle;
         if (tank)
         {
             Add("tank", null).AddComponent<TankEffect>();
@@ -85,6 +85,6 @@ public static class Scenes
         chat.content = (RectTransform)Add("content", chat.transform).transform;
         HeartMonitorEffect heart = Add("heartMonitor", canvas).AddComponent<HeartMonitorEffect>();
         Add("game", null).AddComponent<GameController>().heartMonitorEffect = heart;
-        Add("splash", canvas).AddComponent<SplashRoutine>();
+        Add("title", Add("splash", canvas).AddComponent<SplashRoutine>().transform).AddComponent<Text>().text = GameConfigManager.notificationTitle;
     }
 }
