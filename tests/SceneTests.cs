@@ -59,7 +59,7 @@ public class SceneTests
         try
         {
             Start("tankRaid");
-            Assert.True(RunUntil(() => Shows(Text("0x2"))));
+            Assert.True(RunUntil(() => GlobalStat.initialized && Shows(Text("0x2"))));
             Transform tank = Object.FindObjectOfType<TankMovementEffect>().transform;
             GameObject flash = Object.FindObjectOfType<TankShootEffect>().transform.GetChild(0).gameObject;
             HashSet<string> seen = new HashSet<string>();
@@ -93,7 +93,7 @@ public class SceneTests
     {
         Start("helloStranger");
         Transform heart = Object.FindObjectOfType<HeartMonitorEffect>().transform;
-        Assert.True(RunUntil(() => HasButton(Text("0x6"))));
+        Assert.True(RunUntil(() => GlobalStat.initialized && HasButton(Text("0x6"))));
         Assert.InRange(Beats(heart, 6f), 7, 9);
         Tap(Text("0x6"));
         Assert.InRange(Beats(heart, 2.2f), 4, 5);
