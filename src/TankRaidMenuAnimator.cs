@@ -71,10 +71,12 @@ public class TankRaidMenuAnimator : MenuAnimator {
 
 		RectTransform[] transforms = new RectTransform[buttonContainer.childCount];
 		Vector2[] startPositions = new Vector2[buttonContainer.childCount];
+		bool[] shown = new bool[buttonContainer.childCount];
 
 		for (int i = 0;i<buttonContainer.childCount;i++) {
 			transforms[i] = buttonContainer.GetChild(i) as RectTransform;
 			startPositions[i] = transforms[i].anchoredPosition;
+			shown[i] = transforms[i].gameObject.activeSelf;
 			if (!hide) transforms[i].gameObject.SetActive(false);
 		}
 
@@ -90,7 +92,7 @@ public class TankRaidMenuAnimator : MenuAnimator {
 			buttonContainer.gameObject.SetActive(true);
 
 			for (int i = 0;i<transforms.Length;i++) {
-				transforms[i].gameObject.SetActive(true);
+				transforms[i].gameObject.SetActive(shown[i]);
 				StartCoroutine(GameUtils.Scale(new Transform[]{transforms[i]}, Vector3.zero, Vector3.one, time, EasingFunctions.BackOutCubic));
 				yield return new WaitForSeconds(0.02f);
 

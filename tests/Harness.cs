@@ -61,6 +61,7 @@ public static class Harness
     /// <summary>Plays from a new game to the first chooser and taps the answer.</summary>
     public static void Answer(string answerId)
     {
+        Assert.True(RunUntil(() => GlobalStat.initialized));
         Assert.True(RunUntil(() => HasButton(Text(answerId))));
         Run(0.5f);
         Tap(Text(answerId));

@@ -68,6 +68,7 @@ public class SceneTests
 
             Tap("dalvovanButton");
             Assert.True(RunUntil(() => HasButton("Restart"), 3f));
+            Assert.False(HasButton(LocalizationManager.GetButtonText("watch")));
             Tap("dalvovanButton");
             Assert.True(RunUntil(() => !HasButton("Restart") && HasButton("dalvovanButton"), 3f));
 
