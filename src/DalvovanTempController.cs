@@ -243,7 +243,7 @@ public class DalvovanTempController : MonoBehaviour {
     LoadProgress();
     yield return StartCoroutine(LoadChatRoutine());
     yield return ApplySchedule();
-		if (GlobalStat.GetChatString(string.Empty) == string.Empty && GlobalStat.GetChatString_OBSOLETE() == string.Empty) {
+		if (GlobalStat.GetChatString(GlobalStat.checkpointToLoad) == string.Empty && GlobalStat.GetChatString_OBSOLETE() == string.Empty) {
 			ScheduleEvent(GameConfigManager.GetFirstEvent());
 		}
     GlobalStat.initialized = true;
