@@ -44,7 +44,7 @@ public class UM_NotificationController : SA_Singleton<UM_NotificationController>
 
     public void CancelAllLocalNotifications()
     {
-        if (scheduled.Count > 0) Console.WriteLine("Notifications cancelled: " + scheduled.Count);
+        Console.WriteLine("Notifications cancelled" + (scheduled.Count > 0 ? ": " + scheduled.Count : string.Empty));
         scheduled.Clear();
     }
 }
