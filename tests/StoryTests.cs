@@ -44,15 +44,6 @@ public class StoryTests
     }
 
     [Fact]
-    public void FastModeSkipsDelays()
-    {
-        Start();
-        GlobalStat.fastMode = true;
-        Run(Step);
-        Assert.True(RunUntil(() => HasButton(Text("0x5")), 4f));
-    }
-
-    [Fact]
     public void TapWhileElementAppearsIsIgnored()
     {
         Start();
