@@ -126,19 +126,18 @@ public class SceneTests
     }
 
     [Fact]
-    public void OptimizationHidesFirstChildOutsideTheBand()
+    public void OptimizationHidesAMessageOutsideTheBand()
     {
-        Engine.Reset();
-        GameObject item = new GameObject("item");
-        GameObject child = new GameObject("child");
-        child.transform.SetParent(item.transform, false);
-        item.AddComponent<DalvovanOptimizationController>();
+        Start();
+        Assert.True(RunUntil(() => GlobalStat.initialized && Shows(Text("0x2"))));
+        Run(1f);
+        Transform message = Object.FindObjectOfType<DalvovanOptimizationController>().transform;
         List<bool> shown = new List<bool>();
         foreach (float y in new[] { 7f, 9f, 7f, 5f, -7f, -9f, -7f, -5f })
         {
-            item.transform.position = new Vector3(0f, y, 0f);
+            message.position = new Vector3(0f, y, 0f);
             Engine.Step(Step);
-            shown.Add(child.activeSelf);
+            shown.Add(Shows(Text("0x2")));
         }
         Assert.Equal(new[] { true, false, false, true, true, false, false, true }, shown);
     }
