@@ -97,11 +97,11 @@ public class CompassEffect : GameEffect {
             }
             if (nextDirection != Directions.Default) {
                 SetDirection(nextDirection);
+                yield break;
             }
-        } else {
-            if (currentDirection == Directions.Anomaly) {                
-                StartCoroutine(SetDirectionRoutine((Directions)UnityEngine.Random.Range(1, 5)));
-            }
+        }
+        if (currentDirection == Directions.Anomaly) {                
+            StartCoroutine(SetDirectionRoutine((Directions)UnityEngine.Random.Range(1, 5)));
         }
         
     }

@@ -397,12 +397,12 @@ public class DalvovanTempController : MonoBehaviour {
 					}
 					list3.Add(local.tempText);
 					list4.Add((int)(local.tempTime + num2));
-					num = local.startTime;
+					num = local.tempTime;
 				} else if (local.type == DalvovanEventDescriptor.Type.Answer) {
 					list2.Add(local);
 				}
 			}
-			if (Application.platform == RuntimePlatform.IPhonePlayer && list2.Count > 0) {
+			if (Application.platform == RuntimePlatform.IPhonePlayer && list2.Count > 0 && list3.Count > 0) {
 				string id = list2[0].id;
 				string tempText = list2[0].tempText;
 				string id2 = (list2.Count > 1) ? list2[1].id : string.Empty;
@@ -411,7 +411,7 @@ public class DalvovanTempController : MonoBehaviour {
 			}
 			for (int i = 0; i < list3.Count; i++) {
 				if (Application.platform == RuntimePlatform.IPhonePlayer) {
-					if (i == index) {
+					if (i == index && list2.Count > 0) {
 						continue;
 					}
 					IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(list3[i], list4[i]);

@@ -242,6 +242,7 @@ public class GameConfigManager
             if (childEvent == null)
             {
                 Debug.LogError("No such id in xml (GetSequence) " + childNodeId);
+                continue;
             }
 
             if (sequence.IndexOf(childEvent) != -1)

@@ -168,6 +168,7 @@ public class GameController : MonoBehaviour {
 		foreach (string consequence in links) {
 			answrs.Add(GameConfigManager.GetEvent(consequence));
 		}
+		answrs.RemoveAll(answ => answ == null);
 
 		foreach (DalvovanEventDescriptor answ in answrs) {
 			if (answ.type == DalvovanEventDescriptor.Type.Answer) {
@@ -364,26 +365,27 @@ public class GameController : MonoBehaviour {
 				} else if (gameEvent.type == DalvovanEventDescriptor.Type.Message) {
 					// Notification times are whole seconds: tempTime plus delta, truncated, so
 					// tempTime 5.7 with delta 1 fires at 6. Delta grows by one while a message's
-					// tempTime equals the previous message's startTime, and otherwise resets to 1.
+					// tempTime equals the previous message's tempTime, and otherwise resets to 1.
 					if (targetTime == gameEvent.tempTime) {
 						delta += 1;						
 					} else {
 						delta = 1;
 					}
 
-					// firstIndex ends on the last message before the first answer. On iPhone that
-					// notification carries up to two answer buttons, so the loop below skips it.
+					// firstIndex ends on the last message before the first answer. On iPhone, with
+					// answers, that notification carries up to two answer buttons, so the loop
+					// below skips it.
 					if (iosAnswers.Count == 0) {
 						firstIndex = texts.Count;
 					}
 
 					texts.Add(gameEvent.tempText);
 					times.Add((int)(gameEvent.tempTime + delta));					
-					targetTime = gameEvent.startTime;
+					targetTime = gameEvent.tempTime;
 				}
 			}
 			
-			if (Application.platform == RuntimePlatform.IPhonePlayer && iosAnswers.Count > 0) {
+			if (Application.platform == RuntimePlatform.IPhonePlayer && iosAnswers.Count > 0 && texts.Count > 0) {
 				string iosAnsw0Id = iosAnswers[0].id;
 				string iosAnsw0Text = iosAnswers[0].tempText;
 				string iosAnsw1Id = iosAnswers.Count > 1 ? iosAnswers[1].id : string.Empty;
@@ -393,7 +395,7 @@ public class GameController : MonoBehaviour {
 
 			for (int i = 0; i < texts.Count; i++) {
 				if (Application.platform == RuntimePlatform.IPhonePlayer) {					
-					if (i == firstIndex) {
+					if (i == firstIndex && iosAnswers.Count > 0) {
 						continue;
 					}					
 					IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(texts[i], times[i]);
@@ -665,7 +667,7 @@ public class GameController : MonoBehaviour {
 				continue;
 			}
 			string[] ids = eventId.Split(new string[]{ServiceSymbols.delimiter0}, StringSplitOptions.RemoveEmptyEntries);
-			if (ids.Length > 1) {
+			if (eventId.Contains(ServiceSymbols.delimiter0)) {
 				foreach (string id in ids) {
 					iosAnswers.Add(GameConfigManager.GetEvent(id));
 				}
@@ -675,9 +677,10 @@ public class GameController : MonoBehaviour {
 		}
 
 		bool isIphone = Application.platform == RuntimePlatform.IPhonePlayer;
-		// Notifications fire 1, 2, 3... s apart. On iPhone the last single event is held back to
-		// carry the answer buttons.
-		for (int i = isIphone ? answers.Count - 1 : answers.Count, j = 0; j < i; j++) {
+		bool withAnswers = isIphone && iosAnswers.Count > 0 && answers.Count > 0;
+		// Notifications fire 1, 2, 3... s apart. On iPhone, with a chooser queued, the last single
+		// event is held back to carry the answer buttons.
+		for (int i = withAnswers ? answers.Count - 1 : answers.Count, j = 0; j < i; j++) {
 			string textAnsw = answers[j].text;
 			switch (answers[j].type) {
 				case DalvovanEventDescriptor.Type.Fail:
@@ -698,7 +701,7 @@ public class GameController : MonoBehaviour {
 			delta++;
 		}
 
-		if (isIphone) {
+		if (withAnswers) {
 
 			string iosAnsw0Id = iosAnswers[0].id;
 			string iosAnsw0Text = iosAnswers[0].tempText;
@@ -743,7 +746,7 @@ public class GameController : MonoBehaviour {
 				continue;
 			}
 			string[] ids = eventId.Split(new string[]{ServiceSymbols.delimiter0}, StringSplitOptions.RemoveEmptyEntries);
-			if (ids.Length > 1) {
+			if (eventId.Contains(ServiceSymbols.delimiter0)) {
 				foreach (string id in ids) {
 					answers.Add(GameConfigManager.GetEvent(id));
 				}

@@ -250,6 +250,7 @@ public static class GlobalStat
             if (dalvovanEvent == null)
             {
                 Debug.LogError("No such id in xml (GetScheduledSequence) " + fields[0]);
+                continue;
             }
 
             float startTime = float.Parse(fields[1]);
@@ -427,7 +428,7 @@ public static class GlobalStat
 
         foreach (string rawText in loadedString)
         {
-            string[] fields = rawText.Trim().Split(new string[] { ServiceSymbols.delimiter0 }, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] fields = rawText.Trim().Split(new string[] { ServiceSymbols.delimiter0 }, System.StringSplitOptions.None);
 
             tempText[fields[0]] = fields[1];
         }
@@ -470,7 +471,7 @@ public static class GlobalStat
 
     public static void AddFastModeNode(string id)
     {
-        if (fastModeString.ToString().IndexOf(id + "@") == -1)
+        if (("@" + fastModeString).IndexOf("@" + id + "@", System.StringComparison.Ordinal) == -1)
         {
             fastModeString.Append(id).Append("@");
         }
@@ -480,7 +481,7 @@ public static class GlobalStat
     {
 
         string idString = fastModeString.ToString();
-        return !(idString.IndexOf(id + "@", System.StringComparison.InvariantCultureIgnoreCase) == -1);
+        return !(("@" + idString).IndexOf("@" + id + "@", System.StringComparison.Ordinal) == -1);
     }
 
     //=======================       UNITY       ==================================

@@ -76,6 +76,7 @@ public class InputManager : MonoBehaviour
         if (Input.touches.Length > 0)
         {
             Touch touch = Input.GetTouch(0);
+            _delta = Vector2.zero;
 
             switch (touch.phase)
             {

@@ -92,7 +92,8 @@ public class MessageBlock : UIElement {
         if (type == Type.Default)
             textField.color = GameConfigManager.GetColorById(id);
 
-        return StartCoroutine(SetTextAndUpdateRoutine(GameConfigManager.GetEvent(textId).tempText));
+        DalvovanEventDescriptor eventDescriptor = GameConfigManager.GetEvent(textId);
+        return StartCoroutine(SetTextAndUpdateRoutine(eventDescriptor != null ? eventDescriptor.tempText : string.Empty));
     }
 
     public override string GetDescriptionString() {

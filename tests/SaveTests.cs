@@ -31,11 +31,13 @@ public class SaveTests
         New();
         Answer("0x5");
         Run(0.3f);
+        GameConfigManager.GetEvent("0xB").links.Add("0xFF");
         Engine.Pause(true);
         Assert.Equal(new[] { "0xA", "0xB", "0xD" }.Select(Text), Notifications.Select(n => n.message));
         Assert.Equal(new[] { 3, 5, 6 }, Notifications.Select(n => n.seconds));
         Assert.All(Notifications, n => Assert.Equal(GameConfigManager.notificationTitle, n.title));
         PlayerPrefs.SetString("al_qe_schedulingTime", (Utils.GetTime() - 3).ToString());
+        PlayerPrefs.SetString("al_qe_scheduledString", "0xFF&&&0\n" + PlayerPrefs.GetString("al_qe_scheduledString"));
         Engine.Pause(false);
         Assert.True(RunUntil(() => Shows(Text("0xA")), 0.5f));
         Assert.Empty(Notifications);
@@ -50,12 +52,26 @@ public class SaveTests
     {
         New();
         Assert.True(RunUntil(() => Shows("[" + Text("0x18") + "]")));
+        GameConfigManager.GetEvent("0x3").text = string.Empty;
         Engine.Quit();
         Assert.Equal(2, Notifications.Count);
         Start(keepSave: true);
         Run(0.5f);
         Assert.True(Shows(Text("0x2")) && !Shows(Text("0x3")));
         Assert.True(RunUntil(() => HasButton(Text("0x5")), 5f));
+    }
+
+    [Fact]
+    public void ObsoleteControllerShowsAChooserQueuedAtPauseAfterResume()
+    {
+        Start("helloStranger");
+        Assert.True(RunUntil(() => GlobalStat.initialized));
+        GameConfigManager.GetEvent("0x4").links[1] = "0xFF";
+        Assert.True(RunUntil(() => GlobalStat.checkpoints.Contains("0x4")));
+        Engine.Pause(true);
+        Assert.DoesNotContain(Notifications, n => n.message == Text("0x5"));
+        Engine.Pause(false);
+        Assert.True(RunUntil(() => HasButton(Text("0x5")), 2f));
     }
 
     [Fact]

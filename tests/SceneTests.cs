@@ -110,19 +110,23 @@ public class SceneTests
     {
         Start();
         List<string> events = new List<string>();
+        List<Vector2> deltas = new List<Vector2>();
         InputManager.InputEventHandler handler = phase => events.Add(phase + " " + InputManager.instance.screenPosition + " " + InputManager.instance.delta + " " + InputManager.instance.worldPosition);
         InputManager.InputEvent += handler;
         try
         {
             foreach (Touch touch in new[] { new Touch { position = new Vector2(540f, 960f), phase = TouchPhase.Began },
-                new Touch { position = new Vector2(640f, 760f), phase = TouchPhase.Moved }, new Touch { position = new Vector2(640f, 760f), phase = TouchPhase.Ended } })
+                new Touch { position = new Vector2(640f, 760f), phase = TouchPhase.Moved }, new Touch { position = new Vector2(640f, 760f), phase = TouchPhase.Stationary },
+                new Touch { position = new Vector2(640f, 760f), phase = TouchPhase.Ended }, new Touch { position = new Vector2(540f, 960f), phase = TouchPhase.Began } })
             {
                 Engine.touches = new[] { touch };
                 Engine.Step(Step);
+                deltas.Add(InputManager.instance.delta);
             }
         }
         finally { InputManager.InputEvent -= handler; }
-        Assert.Equal(new[] { "Start (540, 960) (0, 0) (0, 0, 0)", "Changed (640, 760) (100, -200) (1, -2, 0)", "End (640, 760) (0, 0) (1, -2, 0)" }, events);
+        Assert.Equal(new[] { "Start (540, 960) (0, 0) (0, 0, 0)", "Changed (640, 760) (100, -200) (1, -2, 0)", "End (640, 760) (0, 0) (1, -2, 0)", "Start (540, 960) (0, 0) (0, 0, 0)" }, events);
+        Assert.Equal(new[] { Vector2.zero, new Vector2(100f, -200f), Vector2.zero, Vector2.zero, Vector2.zero }, deltas);
     }
 
     [Fact]
