@@ -26,7 +26,7 @@ public class DalvovanTempController : MonoBehaviour {
 
   private void MakeConsequences(List<string> links) {
       List<DalvovanEventDescriptor> answers = new List<DalvovanEventDescriptor>();
-      List<DalvovanEventDescriptor> links2 = new List<DalvovanEventDescriptor>();
+      List<DalvovanEventDescriptor> linkedEvents = new List<DalvovanEventDescriptor>();
       foreach (string l in links) {
         DalvovanEventDescriptor e = GameConfigManager.GetEvent(l);
   			if (e == null)
@@ -35,10 +35,10 @@ public class DalvovanTempController : MonoBehaviour {
   			}
   			else
   			{
-  				links2.Add(e);
+  				linkedEvents.Add(e);
   			}
       }
-      foreach (DalvovanEventDescriptor link in links2) {
+      foreach (DalvovanEventDescriptor link in linkedEvents) {
         if (link.type == DalvovanEventDescriptor.Type.Answer) {
           answers.Add(link);
         }
@@ -47,7 +47,7 @@ public class DalvovanTempController : MonoBehaviour {
         PresentChooser(answers);
       }
       
-      foreach (DalvovanEventDescriptor link in links2) {
+      foreach (DalvovanEventDescriptor link in linkedEvents) {
         switch (link.type) {
           case DalvovanEventDescriptor.Type.Condition:
             CheckCondition(link);
@@ -63,37 +63,37 @@ public class DalvovanTempController : MonoBehaviour {
   }
 
   private void CheckCondition(DalvovanEventDescriptor condition) {
-    string[] s = condition.text.Trim().Split(new string[1]{"##"},StringSplitOptions.RemoveEmptyEntries);
-    string v1 = s[0];
-    string condition2 = s[1];
-    string v2 = s[2];
-		float num = 0f;
-		bool flag = false;
-		if (float.TryParse(v2, out num))
+    string[] args = condition.text.Trim().Split(new string[1]{"##"},StringSplitOptions.RemoveEmptyEntries);
+    string varName = args[0];
+    string operation = args[1];
+    string value = args[2];
+		float varValue = 0f;
+		bool varIsNumber = false;
+		if (float.TryParse(value, out varValue))
 		{
-			flag = true;
+			varIsNumber = true;
 		}
-		bool flag2 = false;
-    switch (condition2) {
+		bool result = false;
+    switch (operation) {
 		case "==":
-			flag2 = (GlobalStat.variables[v1] == (flag ? num : GlobalStat.variables[v2]));
+			result = (GlobalStat.variables[varName] == (varIsNumber ? varValue : GlobalStat.variables[value]));
 			break;
 		case "<":
 		case "&lt;":
-			flag2 = (GlobalStat.variables[v1] < (flag ? num : GlobalStat.variables[v2]));
+			result = (GlobalStat.variables[varName] < (varIsNumber ? varValue : GlobalStat.variables[value]));
 			break;
 		case ">":
 		case "&gt;":
-			flag2 = (GlobalStat.variables[v1] > (flag ? num : GlobalStat.variables[v2]));
+			result = (GlobalStat.variables[varName] > (varIsNumber ? varValue : GlobalStat.variables[value]));
 			break;
       case ">=":
-			flag2 = (GlobalStat.variables[v1] >= (flag ? num : GlobalStat.variables[v2]));
+			result = (GlobalStat.variables[varName] >= (varIsNumber ? varValue : GlobalStat.variables[value]));
 			break;
 		case "<=":
-			flag2 = (GlobalStat.variables[v1] <= (flag ? num : GlobalStat.variables[v2]));
+			result = (GlobalStat.variables[varName] <= (varIsNumber ? varValue : GlobalStat.variables[value]));
 			break;
 		}
-		ScheduleConsequences((!flag2) ? condition.falseLinks : condition.links);
+		ScheduleConsequences((!result) ? condition.falseLinks : condition.links);
   }
 
   private void PresentChooser(List<DalvovanEventDescriptor> answers) {
@@ -182,40 +182,39 @@ public class DalvovanTempController : MonoBehaviour {
 	}
 
 	private void VarAction(DalvovanEventDescriptor varAction) {
-		string[] array = varAction.text.Trim().Split(new string[1]
+		string[] args = varAction.text.Trim().Split(new string[1]
 		{
 			"@@"
 		}, StringSplitOptions.RemoveEmptyEntries);
-		string[] array2 = array;
-		foreach (string text in array2) {
-			string[] array3 = text.Trim().Split(new string[1]
+		foreach (string arg in args) {
+			string[] values = arg.Trim().Split(new string[1]
 			{
 				"##"
 			}, StringSplitOptions.RemoveEmptyEntries);
-			string text2 = array3[0];
-			string text3 = array3[1];
-			string text4 = array3[2];
-			float num = 0f;
-			bool flag = false;
-			if (float.TryParse(text4, out num)) {
-				flag = true;
+			string varName = values[0];
+			string operation = values[1];
+			string value = values[2];
+			float varValue = 0f;
+			bool varIsNumber = false;
+			if (float.TryParse(value, out varValue)) {
+				varIsNumber = true;
 			}
-			switch (text3) {
+			switch (operation) {
 			case "=":
-				GlobalStat.variables[text2] = (flag ? num : GlobalStat.variables[text4]);
+				GlobalStat.variables[varName] = (varIsNumber ? varValue : GlobalStat.variables[value]);
 				break;
 			case "+=":
-				GlobalStat.variables[text2] += (flag ? num : GlobalStat.variables[text4]);
+				GlobalStat.variables[varName] += (varIsNumber ? varValue : GlobalStat.variables[value]);
 				break;
 			case "-=":
-				GlobalStat.variables[text2] -= (flag ? num : GlobalStat.variables[text4]);
+				GlobalStat.variables[varName] -= (varIsNumber ? varValue : GlobalStat.variables[value]);
 				break;
 			}
 		}
 		UpdateGameEffect();
 	}
 
-  private void ChoserEventHandler(string chosenId) {
+  private void ChooserEventHandler(string chosenId) {
     if (chatController.GetScrollRect().addingElement != null) {
       return;
     }
@@ -255,8 +254,8 @@ public class DalvovanTempController : MonoBehaviour {
   private void AddBusyMessage() {
     string lastDescription = chatController.GetLastEventDescription();
     if (lastDescription.StartsWith(MessageBlock.prefix)) {
-      string[] temp = lastDescription.Split(new string[]{";"},StringSplitOptions.RemoveEmptyEntries);
-      if(System.Int32.Parse(temp[1])==(int)MessageBlock.Type.Service){
+      string[] info = lastDescription.Split(new string[]{";"},StringSplitOptions.RemoveEmptyEntries);
+      if(int.Parse(info[1])==(int)MessageBlock.Type.Service){
         return;
       }
     }
@@ -371,52 +370,52 @@ public class DalvovanTempController : MonoBehaviour {
       }
     }
     if(scheduledEvent!=null){
-			List<DalvovanEventDescriptor> list = new List<DalvovanEventDescriptor>();
-			float delta = scheduledEvent.startTime - Time.time;
-			scheduledEvent.tempTime = delta;
+			List<DalvovanEventDescriptor> sequence = new List<DalvovanEventDescriptor>();
+			float timeOffset = scheduledEvent.startTime - Time.time;
+			scheduledEvent.tempTime = timeOffset;
 			GlobalStat.ClearTempText();
-			GameConfigManager.GetSequence(scheduledEvent, ref list, delta, scheduledEvent);
-			GlobalStat.SaveScheduledSequence(list, string.Empty);
+			GameConfigManager.GetSequence(scheduledEvent, ref sequence, timeOffset, scheduledEvent);
+			GlobalStat.SaveScheduledSequence(sequence, string.Empty);
 			GlobalStat.SaveTempVariables();
-			float num = 0f;
-			float num2 = 0f;
-			List<DalvovanEventDescriptor> list2 = new List<DalvovanEventDescriptor>();
-			List<string> list3 = new List<string>();
-			List<int> list4 = new List<int>();
-			int index = 0;
-			for (int i = 0; i < list.Count; i++) {
-				DalvovanEventDescriptor local = list[i];
-				if (local.type == DalvovanEventDescriptor.Type.Message) {
-					if (num == local.tempTime) {
-						num2 += 1f;
+			float targetTime = 0f;
+			float delta = 0f;
+			List<DalvovanEventDescriptor> answers = new List<DalvovanEventDescriptor>();
+			List<string> texts = new List<string>();
+			List<int> times = new List<int>();
+			int firstIndex = 0;
+			for (int i = 0; i < sequence.Count; i++) {
+				DalvovanEventDescriptor gameEvent = sequence[i];
+				if (gameEvent.type == DalvovanEventDescriptor.Type.Message) {
+					if (targetTime == gameEvent.tempTime) {
+						delta += 1f;
 					} else {
-						num2 = 1f;
+						delta = 1f;
 					}
-					if (list2.Count == 0) {
-						index = list3.Count;
+					if (answers.Count == 0) {
+						firstIndex = texts.Count;
 					}
-					list3.Add(local.tempText);
-					list4.Add((int)(local.tempTime + num2));
-					num = local.tempTime;
-				} else if (local.type == DalvovanEventDescriptor.Type.Answer) {
-					list2.Add(local);
+					texts.Add(gameEvent.tempText);
+					times.Add((int)(gameEvent.tempTime + delta));
+					targetTime = gameEvent.tempTime;
+				} else if (gameEvent.type == DalvovanEventDescriptor.Type.Answer) {
+					answers.Add(gameEvent);
 				}
 			}
-			if (Application.platform == RuntimePlatform.IPhonePlayer && list2.Count > 0 && list3.Count > 0) {
-				string id = list2[0].id;
-				string tempText = list2[0].tempText;
-				string id2 = (list2.Count > 1) ? list2[1].id : string.Empty;
-				string tempText2 = (list2.Count > 1) ? list2[1].tempText : string.Empty;
-				IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(list3[index], list4[index], id, tempText, id2, tempText2);
+			if (Application.platform == RuntimePlatform.IPhonePlayer && answers.Count > 0 && texts.Count > 0) {
+				string id = answers[0].id;
+				string tempText = answers[0].tempText;
+				string id2 = (answers.Count > 1) ? answers[1].id : string.Empty;
+				string tempText2 = (answers.Count > 1) ? answers[1].tempText : string.Empty;
+				IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(texts[firstIndex], times[firstIndex], id, tempText, id2, tempText2);
 			}
-			for (int i = 0; i < list3.Count; i++) {
+			for (int i = 0; i < texts.Count; i++) {
 				if (Application.platform == RuntimePlatform.IPhonePlayer) {
-					if (i == index && list2.Count > 0) {
+					if (i == firstIndex && answers.Count > 0) {
 						continue;
 					}
-					IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(list3[i], list4[i]);
+					IOSDalvovanNotificationSender.instance.ScheduleLocalNotification(texts[i], times[i]);
 				} else {
-					SA_Singleton<UM_NotificationController>.Instance.ScheduleLocalNotification(GameConfigManager.notificationTitle, list3[i], list4[i]);
+					SA_Singleton<UM_NotificationController>.Instance.ScheduleLocalNotification(GameConfigManager.notificationTitle, texts[i], times[i]);
 				}
 			}
 			GlobalStat.SaveSchedulingTime();
@@ -516,7 +515,7 @@ public class DalvovanTempController : MonoBehaviour {
     SceneManager.LoadScene(SceneManager.GetActiveScene().name);
   }
 
-  private void ChangeLaguageHandler(SystemLanguage language) {
+  private void ChangeLanguageHandler(SystemLanguage language) {
     if (GlobalStat.language == language) {
       return;
     }
@@ -529,15 +528,15 @@ public class DalvovanTempController : MonoBehaviour {
   }
 
   private void OnEnable() {
-    EventManager.ChooserEvent += ChoserEventHandler;
-    EventManager.ChangeLanguageEvent += ChangeLaguageHandler;
+    EventManager.ChooserEvent += ChooserEventHandler;
+    EventManager.ChangeLanguageEvent += ChangeLanguageHandler;
     EventManager.LoadCheckpointEvent += LoadCheckpointHandler;
 
   }
 
   private void OnDisable() {
-    EventManager.ChooserEvent -= ChoserEventHandler;
-    EventManager.ChangeLanguageEvent -= ChangeLaguageHandler;
+    EventManager.ChooserEvent -= ChooserEventHandler;
+    EventManager.ChangeLanguageEvent -= ChangeLanguageHandler;
     EventManager.LoadCheckpointEvent -= LoadCheckpointHandler;
   }
 
@@ -578,8 +577,7 @@ public class DalvovanTempController : MonoBehaviour {
 		get {
 			if (_gameEffects == null) {
 				_gameEffects = FindObjectsOfType<GameEffect>();
-				GameEffect[] array = _gameEffects;
-				foreach (GameEffect gameEffect in array) {
+				foreach (GameEffect gameEffect in _gameEffects) {
 					gameEffect.Init();
 				}
 			}
@@ -588,8 +586,7 @@ public class DalvovanTempController : MonoBehaviour {
 	}
 	private void UpdateGameEffect() {
 		if (gameEffects != null) {
-			GameEffect[] array = gameEffects;
-			foreach (GameEffect gameEffect in array) {
+			foreach (GameEffect gameEffect in gameEffects) {
 				gameEffect.ApplyChanges();
 			}
 		}
