@@ -92,12 +92,12 @@ public class GameConfigManager
     
     public static Color GetColorById(string id)
     {
-        DalvovanEventDescriptor eve = GameConfigManager.GetEvent(id);
+        DalvovanEventDescriptor gameEvent = GameConfigManager.GetEvent(id);
 
         switch (gameId)
         {
             case "tankraid":
-                switch (eve.colorId)
+                switch (gameEvent.colorId)
                 {
                     case "leutenant": Debug.Log("SOOKA");  return Utils.HexToColor("e8a71a");
                 }
@@ -288,22 +288,22 @@ public class GameConfigManager
             string rightVar = values[2];
 
             float numValue = 0f;
-            bool resultOperand = false;
+            bool rightIsNumber = false;
             if (float.TryParse(rightVar, out numValue))
             {
-                resultOperand = true;
+                rightIsNumber = true;
             }
 
             switch (operation)
             {
                 case "=":
-                    GlobalStat.SetTempVar(leftVar, resultOperand ? numValue : GlobalStat.GetTempVar(rightVar), delay);
+                    GlobalStat.SetTempVar(leftVar, rightIsNumber ? numValue : GlobalStat.GetTempVar(rightVar), delay);
                     break;
                 case "+=":
-                    GlobalStat.SetTempVar(leftVar, GlobalStat.GetTempVar(leftVar) + (resultOperand ? numValue : GlobalStat.GetTempVar(rightVar)), delay);
+                    GlobalStat.SetTempVar(leftVar, GlobalStat.GetTempVar(leftVar) + (rightIsNumber ? numValue : GlobalStat.GetTempVar(rightVar)), delay);
                     break;
                 case "-=":
-                    GlobalStat.SetTempVar(leftVar, GlobalStat.GetTempVar(leftVar) - (resultOperand ? numValue : GlobalStat.GetTempVar(rightVar)), delay);
+                    GlobalStat.SetTempVar(leftVar, GlobalStat.GetTempVar(leftVar) - (rightIsNumber ? numValue : GlobalStat.GetTempVar(rightVar)), delay);
                     break;
             }
                             
@@ -319,31 +319,31 @@ public class GameConfigManager
         string rightVar = values[2];
 
         float numValue = 0f;
-        bool resultOperand = false;
+        bool rightIsNumber = false;
         if (float.TryParse(rightVar, out numValue))
         {
-            resultOperand = true;
+            rightIsNumber = true;
         }
 
         bool result = false;
         switch (comparator)
         {
             case "==":
-                result = GlobalStat.GetTempVar(leftVar) == (resultOperand ? numValue : GlobalStat.GetTempVar(rightVar));
+                result = GlobalStat.GetTempVar(leftVar) == (rightIsNumber ? numValue : GlobalStat.GetTempVar(rightVar));
                 break;
             case "<":
             case "&lt;":
-                result = GlobalStat.GetTempVar(leftVar) < (resultOperand ? numValue : GlobalStat.GetTempVar(rightVar));
+                result = GlobalStat.GetTempVar(leftVar) < (rightIsNumber ? numValue : GlobalStat.GetTempVar(rightVar));
                 break;
             case ">":
             case "&gt;":
-                result = GlobalStat.GetTempVar(leftVar) > (resultOperand ? numValue : GlobalStat.GetTempVar(rightVar));
+                result = GlobalStat.GetTempVar(leftVar) > (rightIsNumber ? numValue : GlobalStat.GetTempVar(rightVar));
                 break;
             case ">=":
-                result = GlobalStat.GetTempVar(leftVar) >= (resultOperand ? numValue : GlobalStat.GetTempVar(rightVar));
+                result = GlobalStat.GetTempVar(leftVar) >= (rightIsNumber ? numValue : GlobalStat.GetTempVar(rightVar));
                 break;
             case "<=":
-                result = GlobalStat.GetTempVar(leftVar) <= (resultOperand ? numValue : GlobalStat.GetTempVar(rightVar));
+                result = GlobalStat.GetTempVar(leftVar) <= (rightIsNumber ? numValue : GlobalStat.GetTempVar(rightVar));
                 break;    
         }
 

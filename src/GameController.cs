@@ -161,36 +161,36 @@ public class GameController : MonoBehaviour {
 	/// scheduled, and conditions are evaluated at once.
 	/// </summary>
 	private void MakeConsequences(List<string> links) {
-		List<DalvovanEventDescriptor> csq = new List<DalvovanEventDescriptor>();
+		List<DalvovanEventDescriptor> answers = new List<DalvovanEventDescriptor>();
 
-		List<DalvovanEventDescriptor> answrs = new List<DalvovanEventDescriptor>();
+		List<DalvovanEventDescriptor> consequences = new List<DalvovanEventDescriptor>();
 
 		foreach (string consequence in links) {
-			answrs.Add(GameConfigManager.GetEvent(consequence));
+			consequences.Add(GameConfigManager.GetEvent(consequence));
 		}
-		answrs.RemoveAll(answ => answ == null);
+		consequences.RemoveAll(consequence => consequence == null);
 
-		foreach (DalvovanEventDescriptor answ in answrs) {
-			if (answ.type == DalvovanEventDescriptor.Type.Answer) {
-				csq.Add(answ);					
+		foreach (DalvovanEventDescriptor consequence in consequences) {
+			if (consequence.type == DalvovanEventDescriptor.Type.Answer) {
+				answers.Add(consequence);					
 			}			
 		}
 
-		if (csq.Count > 0) {
-			PresentChooser(csq);		
+		if (answers.Count > 0) {
+			PresentChooser(answers);		
 		} 
 
-		foreach (DalvovanEventDescriptor answ in answrs) {
-			switch (answ.type) {
+		foreach (DalvovanEventDescriptor consequence in consequences) {
+			switch (consequence.type) {
 				case DalvovanEventDescriptor.Type.Message:
 				case DalvovanEventDescriptor.Type.Action:
 				case DalvovanEventDescriptor.Type.Fail:
 				case DalvovanEventDescriptor.Type.Succes:
-					ScheduleEvent(answ);
+					ScheduleEvent(consequence);
 					break;
 				
 				case DalvovanEventDescriptor.Type.Condition:
-					CheckCondition(answ);
+					CheckCondition(consequence);
 					break;
 			}
 		}	
@@ -629,10 +629,10 @@ public class GameController : MonoBehaviour {
 		// operators are skipped.
 		string[] args = varAction.text.Trim().Split(new string[]{"@@"}, StringSplitOptions.RemoveEmptyEntries);	
 		foreach (string arg in args) {
-			string[] arg_envs = arg.Trim().Split(new string[]{"##"}, StringSplitOptions.RemoveEmptyEntries);
-			string varName = arg_envs[0];
-			string operation = arg_envs[1];
-			string value = arg_envs[2];
+			string[] values = arg.Trim().Split(new string[]{"##"}, StringSplitOptions.RemoveEmptyEntries);
+			string varName = values[0];
+			string operation = values[1];
+			string value = values[2];
 			float varValue = 0f;
 			bool varIsNumber = false;
 			if (float.TryParse(value, out varValue)) {
