@@ -29,8 +29,7 @@ public class CompassEffect : GameEffect {
     
     public override void Init () {
         directionsQueue = new Queue<Directions>();
-        Transform valueTransframe = GetComponent<Transform>();
-        valueTransform = (RectTransform) valueTransframe.FindChild("valuesMask/value");
+        valueTransform = (RectTransform) GetComponent<Transform>().FindChild("valuesMask/value");
         inited = true;
     }
 

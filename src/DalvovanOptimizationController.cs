@@ -6,11 +6,11 @@ using UnityEngine;
 /// </summary>
 public class DalvovanOptimizationController : MonoBehaviour {
 
-	RectTransform cashedTransform;
-	GameObject cashedObject;
+	RectTransform cachedTransform;
+	GameObject cachedObject;
 
 	void Awake() { 
-		cashedTransform = GetComponent<RectTransform>();		
+		cachedTransform = GetComponent<RectTransform>();		
 	}
 
 	// Use this for initialization
@@ -20,7 +20,7 @@ public class DalvovanOptimizationController : MonoBehaviour {
 
 	public void Init() {
 		// Requires at least one child. Public so the cached child can be read again.
-		cashedObject = cashedTransform.GetChild(0).gameObject;
+		cachedObject = cachedTransform.GetChild(0).gameObject;
 	}
 	
 	// Update is called once per frame
@@ -29,15 +29,15 @@ public class DalvovanOptimizationController : MonoBehaviour {
 	}
 
 	public void CheckPosition() {
-		if (cashedObject.activeSelf) {
-			if (cashedTransform.position.y > 8f || cashedTransform.position.y < -8f) {
-				cashedObject.SetActive(false);
+		if (cachedObject.activeSelf) {
+			if (cachedTransform.position.y > 8f || cachedTransform.position.y < -8f) {
+				cachedObject.SetActive(false);
 				Debug.Log("DIS");
 			}
 		} else {
-			if (cashedTransform.position.y < 6f) {
-				if (cashedTransform.position.y > -6f) {
-					cashedObject.SetActive(true);
+			if (cachedTransform.position.y < 6f) {
+				if (cachedTransform.position.y > -6f) {
+					cachedObject.SetActive(true);
 					Debug.Log("ENA");
 				}
 			}

@@ -420,7 +420,7 @@ public class DalvovanTempController : MonoBehaviour {
 			}
 			GlobalStat.SaveSchedulingTime();
     } else {
-			GlobalStat.clearScheduledSequence();
+			GlobalStat.ClearScheduledSequence();
     }
     scheduledEvent = null;
   }

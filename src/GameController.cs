@@ -406,7 +406,7 @@ public class GameController : MonoBehaviour {
 
 			GlobalStat.SaveSchedulingTime(string.Empty);
 		} else {
-			GlobalStat.clearScheduledSequence();
+			GlobalStat.ClearScheduledSequence();
 		}
 
 		// Routines queued but not yet played also become notifications.

@@ -464,7 +464,7 @@ public static class GlobalStat
         }
     }
 
-    public static void clearScheduledSequence()
+    public static void ClearScheduledSequence()
     {
         PlayerPrefs.DeleteKey(GetSaveString(SaveIds.scheduledString));
     }

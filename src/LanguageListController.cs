@@ -7,12 +7,12 @@ public class LanguageListController : UtilityScreenController
     public void InitButtons()
     {
         GameObject newButton = null;
-        GameObject personButtonPrefab = Resources.Load<GameObject>("Prefabs/" + GameConfigManager.resourceFolder + "answerButton");
+        GameObject buttonPrefab = Resources.Load<GameObject>("Prefabs/" + GameConfigManager.resourceFolder + "answerButton");
         RectTransform contentRectTransform = GetComponent<Transform>().FindChild("content") as RectTransform;
 
         if (LocalizationManager.GotLocalization ("ru")) 
 		{
-			newButton = Instantiate(personButtonPrefab);
+			newButton = Instantiate(buttonPrefab);
 			newButton.GetComponent<RectTransform>().SetParent(contentRectTransform, false);
 			newButton.GetComponentInChildren<Text>().text = "Русский";
 			newButton.GetComponent<Button>().onClick.AddListener(() => { ChangeLocale(SystemLanguage.Russian); });
@@ -20,7 +20,7 @@ public class LanguageListController : UtilityScreenController
 
 		if (LocalizationManager.GotLocalization ("en")) 
 		{
-			newButton = Instantiate(personButtonPrefab);
+			newButton = Instantiate(buttonPrefab);
 			newButton.GetComponent<RectTransform>().SetParent(contentRectTransform, false);
 			newButton.GetComponentInChildren<Text>().text = "English";
 			newButton.GetComponent<Button>().onClick.AddListener(() => { ChangeLocale(SystemLanguage.English); });
@@ -28,7 +28,7 @@ public class LanguageListController : UtilityScreenController
 
 		if (LocalizationManager.GotLocalization ("de")) 
 		{
-			newButton = Instantiate(personButtonPrefab);
+			newButton = Instantiate(buttonPrefab);
 			newButton.GetComponent<RectTransform>().SetParent(contentRectTransform, false);
 			newButton.GetComponentInChildren<Text>().text = "Deutsche";
 			newButton.GetComponent<Button>().onClick.AddListener(() => { ChangeLocale(SystemLanguage.German); });

@@ -11,7 +11,7 @@ public class MessageBlock : UIElement {
     public Type type;
     public string textId;
 
-    private RectTransform cashedTransform;
+    private RectTransform cachedTransform;
     private Text textField;
 
     private float dalvovanHeight
@@ -39,12 +39,12 @@ public class MessageBlock : UIElement {
     }
 
     public void Init() {
-        cashedTransform = GetComponent<RectTransform>();
+        cachedTransform = GetComponent<RectTransform>();
         textField = GetComponentInChildren<Text>();
     }
 
     public RectTransform GetTransform() {
-        return cashedTransform;
+        return cachedTransform;
     }
 
     public void SetType(Type _type) {
@@ -143,14 +143,14 @@ public class MessageBlock : UIElement {
     }
 
     private void Hide() {
-        foreach (Transform child in cashedTransform) {
+        foreach (Transform child in cachedTransform) {
             child.gameObject.SetActive(false);
         }
         GetComponent<Image>().enabled = false;
     }
 
     private void Show() {
-        foreach (Transform child in cashedTransform) {
+        foreach (Transform child in cachedTransform) {
             child.gameObject.SetActive(true);
         }
         GetComponent<Image>().enabled = true;
@@ -165,7 +165,7 @@ public class MessageBlock : UIElement {
     private IEnumerator UpdateSizeRoutine() {
         yield return new WaitForEndOfFrame();
 
-        cashedTransform.sizeDelta = new Vector2(cashedTransform.sizeDelta.x,
+        cachedTransform.sizeDelta = new Vector2(cachedTransform.sizeDelta.x,
             textField.preferredHeight + dalvovanHeight);
     }
 
@@ -181,8 +181,8 @@ public class MessageBlock : UIElement {
 
         busy = true;
 
-        Vector2 startSize = new Vector2(cashedTransform.sizeDelta.x, 0f);
-        Vector2 targetSize = new Vector2(cashedTransform.sizeDelta.x, 
+        Vector2 startSize = new Vector2(cachedTransform.sizeDelta.x, 0f);
+        Vector2 targetSize = new Vector2(cachedTransform.sizeDelta.x, 
             textField.preferredHeight + dalvovanHeight);
 
         Color startColor = Color.clear;
@@ -193,7 +193,7 @@ public class MessageBlock : UIElement {
         while (delta < time) {
             float ratio = delta / time;
 
-            cashedTransform.sizeDelta = Vector2.Lerp(startSize, targetSize, Utils.DynamicRatio(ratio));
+            cachedTransform.sizeDelta = Vector2.Lerp(startSize, targetSize, Utils.DynamicRatio(ratio));
 
             textField.color = Color.LerpUnclamped(startColor, targetColor, Utils.DynamicRatio(ratio));
 
@@ -202,7 +202,7 @@ public class MessageBlock : UIElement {
             delta = Time.time - startTime;
         }
 
-        cashedTransform.sizeDelta = targetSize;
+        cachedTransform.sizeDelta = targetSize;
         textField.color = targetColor;
 
         busy = false;

@@ -27,7 +27,6 @@ public class SplashRoutine : MonoBehaviour {
 	}
 
 	private IEnumerator HideSplashRoutine() {
-		ChatController chatController = FindObjectOfType<ChatController>(); 
 		yield return null;
 
 		if (heartMonitorEffect != null) {

@@ -21,11 +21,11 @@ public static class UIFactory {
         chooserLines = new List<RectTransform>();
         answerButtons = new List<RectTransform>();
 
-        Canvas MainCanvas = Object.FindObjectOfType<Canvas>();
+        Canvas mainCanvas = Object.FindObjectOfType<Canvas>();
 
         pool = Object.Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/common/UIPool")).
             GetComponent<RectTransform>();
-        pool.SetParent(MainCanvas.GetComponent<RectTransform>(), false);
+        pool.SetParent(mainCanvas.GetComponent<RectTransform>(), false);
         pool.gameObject.SetActive(false);
 
         messageSample = Resources.Load<GameObject>("Prefabs/" + GameConfigManager.resourceFolder + "textBlock");
