@@ -480,8 +480,7 @@ public static class GlobalStat
     public static bool FastModeNodeExist(string id)
     {
 
-        string idString = fastModeString.ToString();
-        return !(("@" + idString).IndexOf("@" + id + "@", System.StringComparison.Ordinal) == -1);
+        return ("@" + fastModeString).IndexOf("@" + id + "@", System.StringComparison.Ordinal) != -1;
     }
 
     //=======================       UNITY       ==================================
